@@ -1059,6 +1059,15 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
 	protected void GenDataXML(List<DocumentDetail_Data> docDetailList)
 	{
 		DataTable dt = (DataTable)Session["dtAddReduceExportExcel"];
+		if (dt == null)
+		{
+			dt = new DataTable("dtAddReduceExportExcel");
+			dt.Columns.Add("No");
+			dt.Columns.Add("MaterialCode");
+			dt.Columns.Add("MaterialName");
+			dt.Columns.Add("MaterialUnitName");
+			dt.Columns.Add("MaterialAmount");
+		}
         DataTable MinimumStock = new System.Data.DataTable("dtMinimumStock");
 
 

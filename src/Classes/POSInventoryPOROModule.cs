@@ -183,76 +183,63 @@ namespace POSInventoryPOROModule
 		}
 
 		/// <summary>
+		/// แก้ไขเอกสาร (sql ใช้ @documentId, @shopId, @staffId ได้) แล้วโหลดเอกสารใหม่ลง docData ตามที่หน้าเว็บอ่านต่อ
+		/// </summary>
+		private bool ChangeDocument(ref Document_Data docData, ref string errorMessage, string sql, params object[] nameValues)
+		{
+			try
+			{
+				MySqlCommand cmd = Command(sql, nameValues);
+				cmd.Parameters.AddWithValue("@documentId", docData.DocumentID);
+				cmd.Parameters.AddWithValue("@shopId", docData.DocumentShopID);
+				cmd.Parameters.AddWithValue("@staffId", staffId);
+				cmd.ExecuteNonQuery();
+				return LoadDocumentDetail(docData.DocumentID, docData.DocumentShopID, false, 0, 0, ref docData, ref errorMessage);
+			}
+			catch (Exception ex)
+			{
+				errorMessage = ex.Message;
+				return false;
+			}
+		}
+
+		/// <summary>
 		/// บันทึกวันที่และหมายเหตุของเอกสาร พร้อมผู้แก้ไข.
 		/// toInventory, dueDate and referenceNumber belong to transfer and request documents: an adjustment document has none.
 		/// </summary>
 		public bool SaveTransferOrRequestDocumentDataIntoDB(ref Document_Data docData, int inv, int toInventory, DateTime documentDate, string documentNote, DateTime dueDate, string referenceNumber, ref string errorMessage)
 		{
-			try
-			{
-				Command("UPDATE document SET DocumentDate=@documentDate, DocumentNote=@documentNote, UpdateStaffID=@staffId WHERE DocumentID=@documentId AND ShopID=@inv",
-					"@documentDate", documentDate.Date, "@documentNote", documentNote ?? "", "@staffId", staffId, "@documentId", docData.DocumentID, "@inv", inv).ExecuteNonQuery();
-				return LoadDocumentDetail(docData.DocumentID, inv, false, 0, 0, ref docData, ref errorMessage);
-			}
-			catch (Exception ex)
-			{
-				errorMessage = ex.Message;
-				return false;
-			}
+			return ChangeDocument(ref docData, ref errorMessage, "UPDATE document SET DocumentDate=@documentDate, DocumentNote=@documentNote, UpdateStaffID=@staffId"
+				+ " WHERE DocumentID=@documentId AND ShopID=@shopId", "@documentDate", documentDate.Date, "@documentNote", documentNote ?? "");
 		}
 
 		public bool AddReduce_AddDocDetail(ref Document_Data docData, int materialId, decimal materialAmount, int unitLargeId, ref string errorMessage)
 		{
-			try
-			{
-				Command("INSERT INTO docdetail (DocumentID, ShopID, MaterialID, Amount, UnitID) VALUES (@documentId, @shopId, @materialId, @amount, @unitId)",
-					"@documentId", docData.DocumentID, "@shopId", docData.DocumentShopID, "@materialId", materialId, "@amount", materialAmount, "@unitId", unitLargeId).ExecuteNonQuery();
-				return LoadDocumentDetail(docData.DocumentID, docData.DocumentShopID, false, 0, 0, ref docData, ref errorMessage);
-			}
-			catch (Exception ex)
-			{
-				errorMessage = ex.Message;
-				return false;
-			}
+			return ChangeDocument(ref docData, ref errorMessage, "INSERT INTO docdetail (DocumentID, ShopID, MaterialID, Amount, UnitID) VALUES (@documentId, @shopId, @materialId, @amount, @unitId)",
+				"@materialId", materialId, "@amount", materialAmount, "@unitId", unitLargeId);
 		}
 
 		public bool AddReduce_UpdateDocDetail(ref Document_Data docData, int indexInList, int materialId, decimal materialAmount, int unitLargeId, ref string errorMessage)
 		{
-			try
+			if (docData == null || indexInList < 0 || indexInList >= docData.DocDetailList.Count)
 			{
-				if (indexInList < 0 || indexInList >= docData.DocDetailList.Count)
-				{
-					errorMessage = "ไม่พบรายการที่ " + indexInList;
-					return false;
-				}
-				Command("UPDATE docdetail SET MaterialID=@materialId, Amount=@amount, UnitID=@unitId WHERE DocDetailID=@docDetailId AND DocumentID=@documentId AND ShopID=@shopId",
-					"@materialId", materialId, "@amount", materialAmount, "@unitId", unitLargeId, "@docDetailId", docData.DocDetailList[indexInList].DocDetailID,
-					"@documentId", docData.DocumentID, "@shopId", docData.DocumentShopID).ExecuteNonQuery();
-				return LoadDocumentDetail(docData.DocumentID, docData.DocumentShopID, false, 0, 0, ref docData, ref errorMessage);
-			}
-			catch (Exception ex)
-			{
-				errorMessage = ex.Message;
+				errorMessage = "ไม่พบรายการที่ " + indexInList;
 				return false;
 			}
+			return ChangeDocument(ref docData, ref errorMessage, "UPDATE docdetail SET MaterialID=@materialId, Amount=@amount, UnitID=@unitId"
+				+ " WHERE DocDetailID=@docDetailId AND DocumentID=@documentId AND ShopID=@shopId",
+				"@materialId", materialId, "@amount", materialAmount, "@unitId", unitLargeId, "@docDetailId", docData.DocDetailList[indexInList].DocDetailID);
 		}
 
 		public bool DeleteDocDetail(int[] docDetailIdList, ref Document_Data docData, ref string errorMessage)
 		{
-			try
+			bool deleted = true;
+			foreach (int docDetailId in docDetailIdList)
 			{
-				foreach (int docDetailId in docDetailIdList)
-				{
-					Command("DELETE FROM docdetail WHERE DocDetailID=@docDetailId AND DocumentID=@documentId AND ShopID=@shopId",
-						"@docDetailId", docDetailId, "@documentId", docData.DocumentID, "@shopId", docData.DocumentShopID).ExecuteNonQuery();
-				}
-				return LoadDocumentDetail(docData.DocumentID, docData.DocumentShopID, false, 0, 0, ref docData, ref errorMessage);
+				deleted = deleted && ChangeDocument(ref docData, ref errorMessage, "DELETE FROM docdetail WHERE DocDetailID=@docDetailId AND DocumentID=@documentId AND ShopID=@shopId",
+					"@docDetailId", docDetailId);
 			}
-			catch (Exception ex)
-			{
-				errorMessage = ex.Message;
-				return false;
-			}
+			return deleted;
 		}
 
 		/// <summary>
@@ -296,37 +283,22 @@ namespace POSInventoryPOROModule
 		/// </summary>
 		public bool AddReduce_ApproveDocumentData(ref Document_Data docData, DateTime approveDate, ref string errorMessage)
 		{
-			try
+			if (!ChangeDocument(ref docData, ref errorMessage, "UPDATE document SET DocumentStatus=2, ApproveStaffID=@staffId, ApproveDate=@approveDate"
+				+ " WHERE DocumentID=@documentId AND ShopID=@shopId AND DocumentStatus IN (0, 1)", "@approveDate", approveDate.Date))
 			{
-				if (Command("UPDATE document SET DocumentStatus=2, ApproveStaffID=@staffId, ApproveDate=@approveDate"
-					+ " WHERE DocumentID=@documentId AND ShopID=@shopId AND DocumentStatus IN (0, 1)",
-					"@staffId", staffId, "@approveDate", approveDate.Date, "@documentId", docData.DocumentID, "@shopId", docData.DocumentShopID).ExecuteNonQuery() == 0)
-				{
-					errorMessage = "เอกสาร " + docData.DocumentID + " ไม่อยู่ในสถานะเตรียมเอกสาร";
-					return false;
-				}
-				return LoadDocumentDetail(docData.DocumentID, docData.DocumentShopID, false, 0, 0, ref docData, ref errorMessage);
-			}
-			catch (Exception ex)
-			{
-				errorMessage = ex.Message;
 				return false;
 			}
+			if (docData.DocumentStatus != 2)
+			{
+				errorMessage = "เอกสาร " + docData.DocumentID + " ถูกยกเลิกแล้ว";
+				return false;
+			}
+			return true;
 		}
 
 		public bool CancelDocument(ref Document_Data docData, ref string errorMessage)
 		{
-			try
-			{
-				Command("UPDATE document SET DocumentStatus=99, CancelStaffID=@staffId, CancelDate=NOW() WHERE DocumentID=@documentId AND ShopID=@shopId",
-					"@staffId", staffId, "@documentId", docData.DocumentID, "@shopId", docData.DocumentShopID).ExecuteNonQuery();
-				return LoadDocumentDetail(docData.DocumentID, docData.DocumentShopID, false, 0, 0, ref docData, ref errorMessage);
-			}
-			catch (Exception ex)
-			{
-				errorMessage = ex.Message;
-				return false;
-			}
+			return ChangeDocument(ref docData, ref errorMessage, "UPDATE document SET DocumentStatus=99, CancelStaffID=@staffId, CancelDate=NOW() WHERE DocumentID=@documentId AND ShopID=@shopId");
 		}
 
 		/// <summary>

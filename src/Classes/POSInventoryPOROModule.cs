@@ -15,7 +15,6 @@ namespace POSInventoryPOROModule
 		private MySqlConnection conn;
 		private int staffId;
 		private int inv;
-		private int langId;
 
 		public POSInventoryPOROModule(CDBUtil dbUtil, MySqlConnection conn, int staffId, int inv, int langId)
 		{
@@ -23,7 +22,6 @@ namespace POSInventoryPOROModule
 			this.conn = conn;
 			this.staffId = staffId;
 			this.inv = inv;
-			this.langId = langId;
 		}
 
 		private MySqlCommand Command(string sql, params object[] nameValues)
@@ -338,6 +336,7 @@ namespace POSInventoryPOROModule
 			}
 			return resultList;
 		}
+
 		public bool Material_SearchMaterialByCode(string materialCode, Document_Data docData, ref List<ListMaterialDetail_Data> materialList, ref string errorMessage)
 		{
 			return ListMaterial("MaterialCode=@materialCode", ref materialList, ref errorMessage, "@materialCode", materialCode ?? "");

@@ -50,7 +50,6 @@ namespace POSInventoryPOROModule
 					"@inv", inv, "@typeId", typeId, "@staffId", staffId);
 				insertCmd.ExecuteNonQuery();
 
-				docData = new Document_Data();
 				return LoadDocumentDetail((int)insertCmd.LastInsertedId, inv, false, 0, 0, ref docData, ref errorMessage);
 			}
 			catch (Exception ex)

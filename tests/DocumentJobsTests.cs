@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Web;
 using Xunit;
 
 public class DocumentJobsTests
@@ -72,6 +73,7 @@ public class DocumentJobsTests
 		// no, code, name, current stock stored, amount, unit, "", material, DocDetailID, unit id, index
 		Assert.Equal(new[] { Served.CodeA, Served.NameA, "3.00", "1.00", "กล่อง" }, rows[0].Skip(1).Take(5).ToArray());
 		Assert.Equal(new[] { Served.CodeB, "9.00", "8.00", Served.MaterialB.ToString() }, new[] { rows[1][1], rows[1][3], rows[1][4], rows[1][7] });
+		Assert.Equal(HttpUtility.HtmlEncode(Served.NameB), rows[1][2]);
 
 		List<string[]> left = Served.Rows(Served.Call(inv, "removeAddReduceMaterial", "documentId", doc, "docDetailId", rows[0][8]));
 		Assert.Equal(Served.CodeB, left.Single()[1]);
@@ -83,11 +85,11 @@ public class DocumentJobsTests
 	{
 		int inv = Served.NewInventory();
 		int doc = Served.NewDocument(inv, Served.AddType);
-		Assert.Equal("1", Served.Json(Served.Call(inv, "saveDocument", "documentId", doc, "remark", "ปรับยอด", "day", 3, "month", 2, "year", 2026))["save"]);
+		Assert.Equal("1", Served.Json(Served.Call(inv, "saveDocument", "documentId", doc, "remark", "ปรับยอด 6\" \\", "day", 3, "month", 2, "year", 2026))["save"]);
 		Dictionary<string, object> header = Served.Json(Served.Call(inv, "loadAddReduceDocumentDataJSON", "documentId", doc));
 		Assert.Equal("เตรียมเอกสาร", header["documentStatus"]);
 		Assert.Equal(new object[] { 3, 2, 2026 }, new[] { header["documentDay"], header["documentMonth"], header["documentYear"] });
-		Assert.Equal("ปรับยอด", header["remark"]);
+		Assert.Equal("ปรับยอด 6\" \\", header["remark"]);
 		Assert.Equal("สมชาย ใจดี", header["insertStaff"]);
 		Assert.Equal(" ", header["approveStaff"]);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Web;
 using Xunit;
 
 public class MaterialJobsTests
@@ -16,8 +17,8 @@ public class MaterialJobsTests
 	[Fact]
 	public void SearchMaterialFromTextBox_AnswersOneMaterialWithItsUnits_ElseNotFound()
 	{
-		Dictionary<string, object> found = Served.Json(Served.Call(1, "searchMaterialFromTextBox", "documentId", 0, "materialCode", "", "materialName", Served.NameB));
-		Assert.Equal(Served.MaterialB.ToString(), found["materialId"]);
+		Dictionary<string, object> found = Served.Json(Served.Call(1, "searchMaterialFromTextBox", "documentId", 0, "materialCode", "", "materialName", Served.NameB.Split('<')[0]));
+		Assert.Equal(new object[] { Served.MaterialB.ToString(), Served.NameB }, new[] { found["materialId"], found["materialName"] });
 		Assert.Equal("ชิ้น", ((Dictionary<string, object>)((object[])found["unitList"]).Single())["unitName"]);
 
 		Assert.Equal(1, Served.Json(Served.Call(1, "searchMaterialFromTextBox", "documentId", 0, "materialCode", "no-such-code", "materialName", ""))["notFound"]);
@@ -29,7 +30,10 @@ public class MaterialJobsTests
 	{
 		Func<string[], string[]> codes = query => Served.Rows(Served.Call(1, "searchMaterialFromDialog", new object[] { "documentId", 0 }.Concat(query).ToArray()))
 			.Select(row => row[4]).ToArray();
-		Assert.Equal(new[] { Served.CodeB }, codes(new[] { "materialName", Served.NameB.Substring(3) }));
+		Assert.Equal(new[] { Served.CodeB }, codes(new[] { "materialName", Served.NameB.Split('<')[0].Substring(3) }));
+		string[] rowB = Served.Rows(Served.Call(1, "searchMaterialFromDialog", "documentId", 0, "materialCode", Served.CodeB)).Single();
+		Assert.Matches("^<a href=\"javascript:void\\(0\\);\" onclick=\"addMaterialToSearchTextBox\\('" + Served.MaterialB + "', '" + Served.CodeB + "', '[^'\"<]*'\\);\">" + Served.CodeB + "</a>$", rowB[1]);
+		Assert.Equal(HttpUtility.HtmlEncode(Served.NameB), rowB[2]);
 		Assert.Equal(new[] { Served.CodeA, Served.CodeB }, codes(new[] { "materialGroupId", Served.Group.ToString(), "materialDeptId", "0" }));
 		Assert.Equal(new[] { Served.CodeA }, codes(new[] { "materialGroupId", Served.Group.ToString(), "materialDeptId", "1" }));
 		Assert.Empty(codes(new[] { "materialGroupId", (Served.Group + 1).ToString(), "materialDeptId", "0" }));

@@ -28,7 +28,7 @@ public static class Served
 		CodeA = "A" + tag;
 		CodeB = "B" + tag;
 		NameA = "น้ำตาลทราย " + tag;
-		NameB = "เกลือป่น " + tag;
+		NameB = "เกลือป่น O'Neil 1/2\" " + tag + " <b>ถุง</b>";
 		StaffId = Scalar("SELECT COALESCE(MAX(StaffID), 0) + 1 FROM staffs");
 		OtherStaffId = StaffId + 1;
 		Group = Scalar("SELECT COALESCE(MAX(MaterialGroupID), 0) + 1 FROM materials");

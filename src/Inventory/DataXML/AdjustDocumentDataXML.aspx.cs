@@ -339,6 +339,18 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
         {
             this.GenDataXML(docData.DocDetailList);
         }        
+        else
+        {
+            LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(
+                           Server.MapPath("../../LogFiles") + Path.DirectorySeparatorChar,
+                                        "AddReduceStock",
+                                        "RemoveAddReduceMaterial",
+                                        errorMessage);
+
+            Response.Clear();
+            Response.ContentType = "application/json";
+            Response.Write("{\"removeAddReduceMaterial\":0, \"msg\":\"Error " + HttpUtility.JavaScriptStringEncode(errorMessage) + "\"}");
+        }
     }
 
     /// <summary>
@@ -674,7 +686,7 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
 						+ ", \"documentMonth\":" + month + ""
 						+ ", \"documentYear\":" + year + ""
 						+ ", \"documentTypeId\":\"" + docData.DocumentType + "\""
-						+ ", \"remark\":\"" + docData.DocumentNote + "\""
+						+ ", \"remark\":\"" + HttpUtility.JavaScriptStringEncode(docData.DocumentNote) + "\""
 						+ ", \"insertStaff\":\"" + insertStaffName + "\""
 						+ ", \"updateStaff\":\"" + updateStaffName + "\""
 						+ ",\"approveStaff\":\"" + approveStaffName + "\""
@@ -888,7 +900,7 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
 
 			if (materialDetailDataList.Count == 1)
 			{				
-				sBuilder.Append("\"materialId\":\"" + materialDetailDataList[0].MaterialID + "\", \"materialName\": \"" + materialDetailDataList[0].MaterialName + "\", ");
+				sBuilder.Append("\"materialId\":\"" + materialDetailDataList[0].MaterialID + "\", \"materialName\": \"" + HttpUtility.JavaScriptStringEncode(materialDetailDataList[0].MaterialName) + "\", ");
 
 				List<MaterialUnitForDocDetail_Data> materialUnitDataList = pOSInventoryPOROModule.GetMaterialUnitNameForAddUpdateDocDetail(docData, currDocDetailIndex, materialDetailDataList[0].MaterialID, true, inv);
 
@@ -944,7 +956,7 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
 				{
 					sBuilder.Append("\"materialId\":\"" + materialDetailDataList[i].MaterialID 
 									+ "\", \"materialCode\":\"" + materialDetailDataList[i].MaterialCode
-									+ "\", \"materialName\":\"" + materialDetailDataList[i].MaterialName
+									+ "\", \"materialName\":\"" + HttpUtility.JavaScriptStringEncode(materialDetailDataList[i].MaterialName)
 									+ "\""
 					);
 				}
@@ -1033,11 +1045,11 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
 			writer.WriteElementString("cell", (i + 1).ToString());
 
 			writer.WriteStartElement("cell");
-			writer.WriteCData("<a href=\"javascript:void(0);\" onclick=\"addMaterialToSearchTextBox('" + materialDetailDataList[i].MaterialID.ToString() + "', '" + materialDetailDataList[i].MaterialCode + "', '" + materialDetailDataList[i].MaterialName + "');\">" + materialDetailDataList[i].MaterialCode.ToString() + "</a>");
+			writer.WriteCData("<a href=\"javascript:void(0);\" onclick=\"addMaterialToSearchTextBox('" + materialDetailDataList[i].MaterialID.ToString() + "', '" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(materialDetailDataList[i].MaterialCode)) + "', '" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(materialDetailDataList[i].MaterialName)) + "');\">" + HttpUtility.HtmlEncode(materialDetailDataList[i].MaterialCode.ToString()) + "</a>");
 			writer.WriteEndElement();
 
 			writer.WriteStartElement("cell");
-			writer.WriteCData(materialDetailDataList[i].MaterialName.ToString());
+			writer.WriteCData(HttpUtility.HtmlEncode(materialDetailDataList[i].MaterialName.ToString()));
 			writer.WriteEndElement();
 
 			writer.WriteElementString("cell", materialDetailDataList[i].MaterialID.ToString());
@@ -1103,7 +1115,7 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
 			writer.WriteEndElement();
 
 			writer.WriteStartElement("cell");
-			writer.WriteCData(docDetailList[i].MaterialName);
+			writer.WriteCData(HttpUtility.HtmlEncode(docDetailList[i].MaterialName));
 			writer.WriteEndElement();
 
 			// jump currentstock first

@@ -182,9 +182,9 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
 		if (this.CheckDocumentType(docData.DocumentType) < 0)// กรณี การปรับยอดสต๊อกลดลง ให้เช็กว่า ของพอรึเปล่า
 		{
 			List<MaterialTransferAndCurrentAmount_Data> materialTransferAndCurrentAmountDataList = new List<MaterialTransferAndCurrentAmount_Data>();
-			bool foundMaterialNotEnough = pOSInventoryPOROModule.CheckMaterialInStockEnoughForTransferDocument(docData, ref materialTransferAndCurrentAmountDataList);
+			bool materialInStockEnough = pOSInventoryPOROModule.CheckMaterialInStockEnoughForTransferDocument(docData, ref materialTransferAndCurrentAmountDataList);
 			
-			if ( foundMaterialNotEnough )// ถ้าวัสดุในสต๊อกพอ
+			if ( materialInStockEnough )// ถ้าวัสดุในสต๊อกพอ
 			{
 				string errMsg = "";
 				if (pOSInventoryPOROModule.AddReduce_ApproveDocumentData(ref docData, ApproveDate, ref errMsg))

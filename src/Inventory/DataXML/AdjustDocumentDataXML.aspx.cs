@@ -509,7 +509,6 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
 	{
 		int typeId = int.Parse(Request.Params.Get("adjDocTypeId"));
 		string errorMessage = "";
-		string headerDoc = "";
 
 		StringBuilder sBuilder = new StringBuilder();
 		POSInventoryPOROModule.POSInventoryPOROModule pOSInventoryPOROModule = new POSInventoryPOROModule.POSInventoryPOROModule(dbUtil, conn, staffId, inv, langid);
@@ -517,7 +516,7 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
 
 		if (pOSInventoryPOROModule.AddReduce_NewDocument(typeId, inv, ref docData, ref errorMessage))
 		{
-			sBuilder.Append("{\"newAdjDoc\":\"1\", \"documentId\": " + docData.DocumentID + ", \"documentStatus\":\"เตรียมเอกสาร\", \"documentHeader\":\"" + headerDoc + "\"}");
+			sBuilder.Append("{\"newAdjDoc\":\"1\", \"documentId\": " + docData.DocumentID + ", \"documentStatus\":\"เตรียมเอกสาร\", \"documentHeader\":\"\"}");
 
 		}
 		else
@@ -556,7 +555,7 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
 		List<SearchDocumentResult_Data> searchDocumentResultDataList = new List<SearchDocumentResult_Data>();
 		try
 		{
-            searchDocumentResultDataList = pOSInventoryPOROModule.SearchTransferOrRequestDocument(int.Parse(adjType), int.Parse(searchDocStatus), startDatetime, endDatetime , String.Format("{0}",inv), String.Empty, false, false);
+            searchDocumentResultDataList = pOSInventoryPOROModule.SearchTransferOrRequestDocument(int.Parse(adjType), int.Parse(searchDocStatus), startDatetime, endDatetime , inv.ToString(), String.Empty, false, false);
 		}
 		catch (Exception ex)
 		{
@@ -728,8 +727,6 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
     /// </summary>
     protected void LoadAddReduceDocument()
     {
-        POSInventoryPOROModule.POSInventoryPOROModule pOSInventoryPOROModule = new POSInventoryPOROModule.POSInventoryPOROModule(dbUtil, conn, staffId, inv, langid);
-
         this.LoadDocumentDataObj();
         this.GenDataXML(docData.DocDetailList);
     }
@@ -868,7 +865,7 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
 		string materialCode = Request.Params.Get("materialCode");
 		string materialName = Request.Params.Get("materialName");
 
-        int currDocDetailIndex = Int32.Parse("-1");
+        int currDocDetailIndex = -1;
 
 		POSInventoryPOROModule.POSInventoryPOROModule pOSInventoryPOROModule = new POSInventoryPOROModule.POSInventoryPOROModule(dbUtil, conn, staffId, inv, langid);
 
@@ -1045,15 +1042,15 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
 			writer.WriteElementString("cell", (i + 1).ToString());
 
 			writer.WriteStartElement("cell");
-			writer.WriteCData("<a href=\"javascript:void(0);\" onclick=\"addMaterialToSearchTextBox('" + materialDetailDataList[i].MaterialID.ToString() + "', '" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(materialDetailDataList[i].MaterialCode)) + "', '" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(materialDetailDataList[i].MaterialName)) + "');\">" + HttpUtility.HtmlEncode(materialDetailDataList[i].MaterialCode.ToString()) + "</a>");
+			writer.WriteCData("<a href=\"javascript:void(0);\" onclick=\"addMaterialToSearchTextBox('" + materialDetailDataList[i].MaterialID.ToString() + "', '" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(materialDetailDataList[i].MaterialCode)) + "', '" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(materialDetailDataList[i].MaterialName)) + "');\">" + HttpUtility.HtmlEncode(materialDetailDataList[i].MaterialCode) + "</a>");
 			writer.WriteEndElement();
 
 			writer.WriteStartElement("cell");
-			writer.WriteCData(HttpUtility.HtmlEncode(materialDetailDataList[i].MaterialName.ToString()));
+			writer.WriteCData(HttpUtility.HtmlEncode(materialDetailDataList[i].MaterialName));
 			writer.WriteEndElement();
 
 			writer.WriteElementString("cell", materialDetailDataList[i].MaterialID.ToString());
-			writer.WriteElementString("cell", materialDetailDataList[i].MaterialCode.ToString());
+			writer.WriteElementString("cell", materialDetailDataList[i].MaterialCode);
 
 
 
@@ -1150,7 +1147,7 @@ public partial class Inventory_DataXML_AdjustDocumentDataXML : System.Web.UI.Pag
             DataRow newRowMinimum;
 
             newRowMinimum = MinimumStock.NewRow();
-            newRowMinimum[0] = string.Format("{0:0}", (i + 1));
+            newRowMinimum[0] = i + 1;
             newRowMinimum[1] = docDetailList[i].MaterialCode;
             newRowMinimum[2] = docDetailList[i].MaterialName;
             newRowMinimum[3] = 0;

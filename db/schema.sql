@@ -1,4 +1,4 @@
--- The database of the stock adjustment page: the tables that its jobs read and write,
+-- The database of the stock adjustment page: the tables that its actions read and write,
 -- and the rows that the program can't run without (document types and the formats of each language).
 SET NAMES utf8mb4;
 

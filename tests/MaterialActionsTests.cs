@@ -4,7 +4,7 @@ using System.Linq;
 using System.Web;
 using Xunit;
 
-public class MaterialJobsTests
+public class MaterialActionsTests
 {
 	[Fact]
 	public void SearchMaterial_AnswersTheMaterialOfThatCode()

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Web;
 using Xunit;
 
-public class DocumentJobsTests
+public class DocumentActionsTests
 {
 	[Fact]
 	public void AddApproveReduceApproveCancel_MovesTheStockShownInTheUnitAsked()
@@ -57,7 +57,7 @@ public class DocumentJobsTests
 	}
 
 	[Fact]
-	public void DocDetailJobs_AddUpdateRemove_AreWhatTheGridLoads()
+	public void DocDetailActions_AddUpdateRemove_AreWhatTheGridLoads()
 	{
 		int inv = Served.NewInventory();
 		int doc = Served.NewDocument(inv, Served.AddType);
